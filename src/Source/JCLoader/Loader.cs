@@ -70,7 +70,7 @@ namespace JCLoader
                     ? File.ReadAllText(VersionFile).Trim()
                     : "";
 
-                var json = await http.GetStringAsync(ApiVersion);
+                var json = await http.GetStringAsync(Environment.GetEnvironmentVariable("JCLOADER_API") ?? ApiVersion);
                 var info = JsonSerializer.Deserialize<VersionInfo>(json,
                     new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
