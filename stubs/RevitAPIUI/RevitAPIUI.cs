@@ -1,4 +1,4 @@
-// Stand-in for Revit's API (RevitAPIUI.dll): only what JCLoader and the PlugInJC stand-in call.
+// Stand-in for Revit's API (RevitAPIUI.dll): what JCLoader and PlugInJC call. Dialogs go to the console.
 using System;
 
 namespace Autodesk.Revit.UI
@@ -15,7 +15,6 @@ namespace Autodesk.Revit.UI
 
     public static class TaskDialog
     {
-        // Revit shows a dialog; the stand-in writes it to the console.
         public static void Show(string title, string message) => Console.WriteLine(title + "\n" + message);
     }
 }
