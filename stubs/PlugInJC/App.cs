@@ -1,4 +1,4 @@
-// Stand-in for the PlugInJC plugin that the update server hands out.
+// Stand-in for the PlugInJC plugin.
 using Autodesk.Revit.UI;
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for Revit's API (RevitAPIUI.dll): what JCLoader and PlugInJC call. Dialogs go to the console.
+// Stand-in for Revit's API (RevitAPIUI.dll). Dialogs go to the console.
 using System;
 
 namespace Autodesk.Revit.UI
