@@ -1,5 +1,4 @@
 using Autodesk.Revit.UI;
-using JCLoader;
 using System;
 using System.IO;
 using System.IO.Compression;
